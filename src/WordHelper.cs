@@ -106,8 +106,8 @@ namespace CombineWordDocuments4dots
             // 5 are processed.
             int cnt = 0;
             // Boxed section count of the output, re-read each time the output is reopened in a
-            // header or footer step. It keeps the last value read across files and is null until
-            // the first such read.
+            // header or footer step, except in header steps after the file's break. It keeps the
+            // last value read across files and is null until the first such read.
             object wdLine = null;
             if (SettingsHelper.RenMove || frmPurchase.RenMove)
                 priEHN = 5;
@@ -289,6 +289,9 @@ namespace CombineWordDocuments4dots
                 null, MemoryImprovements.oWord, new object[] { 0 });
                 MemoryImprovements.ReleaseCOM();
 
+                // Set once the header step has added this file's break, so that a file gets one
+                // break however many of its headers exist.
+                bool breakAdded = false;
                 // One pass per header index of the source's first section. Each pass reopens the
                 // source to copy that header and then reopens the output to paste it, so Word is
                 // released and started twice per index.
@@ -400,13 +403,15 @@ namespace CombineWordDocuments4dots
                         null, oDoc, null);
 
                         // Refreshed after the reopen, so the count now includes the current file's
-                        // sections.
+                        // sections; once this file's break is added it is kept, so the section
+                        // that break starts is not counted as the current file's.
                         object sections = oDoc.GetType().InvokeMember("Sections",
                         BindingFlags.InvokeMethod | BindingFlags.GetProperty,
                         null, oDoc, null);
-                        wdLine = sections.GetType().InvokeMember(StringTable.Get(23610),
-                        BindingFlags.InvokeMethod | BindingFlags.GetProperty,
-                        null, sections, null);
+                        if (!breakAdded)
+                            wdLine = sections.GetType().InvokeMember(StringTable.Get(23610),
+                            BindingFlags.InvokeMethod | BindingFlags.GetProperty,
+                            null, sections, null);
 
                         // Runs over every section of the output, earlier files' sections included.
                         // It covers header indexes 1 to 3 regardless of headerCount, setting
@@ -641,8 +646,8 @@ namespace CombineWordDocuments4dots
 
                         // Without footer copying, the header step also does the end-of-file work
                         // for this file: it sets the view property to false and, unless this is
-                        // the last file, adds a break. With CopyFooters on, the footer step does
-                        // this instead.
+                        // the last file, adds a break in the first pass whose header exists. With
+                        // CopyFooters on, the footer step does this instead.
                         if (!Properties.Settings.Default.CopyFooters)
                         {
                             System.Threading.Thread.Sleep(300);
@@ -658,8 +663,9 @@ namespace CombineWordDocuments4dots
 
                             // The last file, k == filename.Count - 1 or k == priEHN under the cap,
                             // gets no break, so the output does not end with one.
-                            if (k != filename.Count - 1 && k != priEHN)
+                            if (k != filename.Count - 1 && k != priEHN && !breakAdded)
                             {
+                                breakAdded = true;
                                 // The name is looked up through StringTable.Get(24051) on the
                                 // output, and the break is added at the range of what that
                                 // returns.
@@ -726,9 +732,11 @@ namespace CombineWordDocuments4dots
                     }
                 }
 
-                // From here cnt equals the output's section count as last read in a header step.
-                // The footer step below only touches sections numbered above it.
-                cnt = (int)wdLine;
+                // Without footer copying, cnt from here equals the output's section count as last
+                // read in a header step. With it, the footer step still needs the current file's
+                // sections above cnt and updates cnt itself at its end.
+                if (!Properties.Settings.Default.CopyFooters)
+                    cnt = (int)wdLine;
 
                 // Only footer index 1 is ever copied. Because footerIndex is fixed at 1, this is a
                 // single check against footerCount, and a source whose first section reports no
