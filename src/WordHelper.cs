@@ -101,14 +101,14 @@ namespace CombineWordDocuments4dots
             // for any list below that size.
             int priEHN = 12000000;
             // Number of output sections that already belong to earlier files. Header and footer
-            // steps touch only sections cnt + 1 to wdLine, the ones added by the current file. If
-            // the output had 3 sections before this file and 5 after pasting, only sections 4 and
-            // 5 are processed.
+            // steps touch only sections cnt + 1 to sectionCount, the ones added by the current
+            // file. If the output had 3 sections before this file and 5 after pasting, only
+            // sections 4 and 5 are processed.
             int cnt = 0;
             // Boxed section count of the output, re-read each time the output is reopened in a
             // header or footer step, except in header steps after the file's break. It keeps the
             // last value read across files and is null until the first such read.
-            object wdLine = null;
+            object sectionCount = null;
             if (SettingsHelper.RenMove || frmPurchase.RenMove)
                 priEHN = 5;
             // Per file, the body step alone sleeps 3.84 s: three 200 ms pauses twice, 1070 ms
@@ -326,8 +326,8 @@ namespace CombineWordDocuments4dots
                     object header = firstSection.GetType().InvokeMember("Headers",
                     BindingFlags.InvokeMethod | BindingFlags.GetProperty,
                     null, firstSection, new object[] { headerIndex });
-                    // Headers that do not exist are skipped entirely: no copy, no paste, no wdLine
-                    // refresh and no break for that index.
+                    // Headers that do not exist are skipped entirely: no copy, no paste, no
+                    // sectionCount refresh and no break for that index.
                     bool exists = (bool)header.GetType().InvokeMember(StringTable.Get(23687),
                     BindingFlags.InvokeMethod | BindingFlags.GetProperty,
                     null, header, null);
@@ -409,14 +409,14 @@ namespace CombineWordDocuments4dots
                         BindingFlags.InvokeMethod | BindingFlags.GetProperty,
                         null, oDoc, null);
                         if (!breakAdded)
-                            wdLine = sections.GetType().InvokeMember(StringTable.Get(23610),
+                            sectionCount = sections.GetType().InvokeMember(StringTable.Get(23610),
                             BindingFlags.InvokeMethod | BindingFlags.GetProperty,
                             null, sections, null);
 
                         // Runs over every section of the output, earlier files' sections included.
                         // It covers header indexes 1 to 3 regardless of headerCount, setting
                         // StringTable.Get(23727) to false on each.
-                        for (int sectionIndex = 1; sectionIndex <= (int)wdLine; sectionIndex++)
+                        for (int sectionIndex = 1; sectionIndex <= (int)sectionCount; sectionIndex++)
                         {
                             object section = oDoc.GetType().InvokeMember("Sections",
                             BindingFlags.InvokeMethod | BindingFlags.GetProperty,
@@ -432,9 +432,9 @@ namespace CombineWordDocuments4dots
                             }
                         }
 
-                        // Covers only the sections the current file added, cnt + 1 to wdLine, and
-                        // only the header at the current headerIndex.
-                        for (int sectionIndex = cnt + 1; sectionIndex <= (int)wdLine; sectionIndex++)
+                        // Covers only the sections the current file added, cnt + 1 to
+                        // sectionCount, and only the header at the current headerIndex.
+                        for (int sectionIndex = cnt + 1; sectionIndex <= (int)sectionCount; sectionIndex++)
                         {
                             object section = oDoc.GetType().InvokeMember("Sections",
                             BindingFlags.InvokeMethod | BindingFlags.GetProperty,
@@ -510,7 +510,7 @@ namespace CombineWordDocuments4dots
                         if (Properties.Settings.Default.ReplaceNumPages)
                         {
                             // Bound taken once, since the loop itself does not add sections.
-                            int lastSection = (int)wdLine;
+                            int lastSection = (int)sectionCount;
                             for (int sectionIndex = cnt + 1; sectionIndex <= lastSection; sectionIndex++)
                             {
                                 object section = oDoc.GetType().InvokeMember("Sections",
@@ -736,7 +736,7 @@ namespace CombineWordDocuments4dots
                 // read in a header step. With it, the footer step still needs the current file's
                 // sections above cnt and updates cnt itself at its end.
                 if (!Properties.Settings.Default.CopyFooters)
-                    cnt = (int)wdLine;
+                    cnt = (int)sectionCount;
 
                 // Only footer index 1 is ever copied. Because footerIndex is fixed at 1, this is a
                 // single check against footerCount, and a source whose first section reports no
@@ -828,13 +828,13 @@ namespace CombineWordDocuments4dots
                         object sections = oDoc.GetType().InvokeMember("Sections",
                         BindingFlags.InvokeMethod | BindingFlags.GetProperty,
                         null, oDoc, null);
-                        // Re-read after the reopen; cnt + 1 to wdLine is the range processed
+                        // Re-read after the reopen; cnt + 1 to sectionCount is the range processed
                         // below.
-                        wdLine = sections.GetType().InvokeMember(StringTable.Get(23610),
+                        sectionCount = sections.GetType().InvokeMember(StringTable.Get(23610),
                         BindingFlags.InvokeMethod | BindingFlags.GetProperty,
                         null, sections, null);
 
-                        for (int sectionIndex = cnt + 1; sectionIndex <= (int)wdLine; sectionIndex++)
+                        for (int sectionIndex = cnt + 1; sectionIndex <= (int)sectionCount; sectionIndex++)
                         {
                             object section = oDoc.GetType().InvokeMember("Sections",
                             BindingFlags.InvokeMethod | BindingFlags.GetProperty,
@@ -922,7 +922,7 @@ namespace CombineWordDocuments4dots
 
                         if (Properties.Settings.Default.ReplaceNumPages)
                         {
-                            int lastSection = (int)wdLine;
+                            int lastSection = (int)sectionCount;
                             for (int sectionIndex = cnt + 1; sectionIndex <= lastSection; sectionIndex++)
                             {
                                 object section = oDoc.GetType().InvokeMember("Sections",
@@ -1088,7 +1088,7 @@ namespace CombineWordDocuments4dots
 
                         // cnt now counts every section in the output, so the next file's header
                         // and footer steps start after them.
-                        cnt = (int)wdLine;
+                        cnt = (int)sectionCount;
 
                         oDoc.GetType().InvokeMember("SaveAs", BindingFlags.Static | BindingFlags.Public | BindingFlags.InvokeMethod | BindingFlags.IgnoreReturn,
                         null, oDoc, new object[] { outputFilepath });
