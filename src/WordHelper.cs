@@ -929,11 +929,9 @@ namespace CombineWordDocuments4dots
                                 BindingFlags.InvokeMethod | BindingFlags.GetProperty,
                                 null, oDoc, new object[] { sectionIndex });
 
-                                // Footer index 1 is used here, matching footerIndex, which is
-                                // always 1.
                                 object sectionFooter = section.GetType().InvokeMember("Footers",
                                 BindingFlags.InvokeMethod | BindingFlags.GetProperty,
-                                null, section, new object[] { 1 });
+                                null, section, new object[] { footerIndex });
                                 object footerRange = sectionFooter.GetType().InvokeMember("Range",
                                 BindingFlags.InvokeMethod | BindingFlags.GetProperty,
                                 null, sectionFooter, null);
@@ -965,7 +963,7 @@ namespace CombineWordDocuments4dots
 
                                     sectionFooter = section.GetType().InvokeMember("Footers",
                                     BindingFlags.InvokeMethod | BindingFlags.GetProperty,
-                                    null, section, new object[] { 1 });
+                                    null, section, new object[] { footerIndex });
                                     footerRange = sectionFooter.GetType().InvokeMember("Range",
                                     BindingFlags.InvokeMethod | BindingFlags.GetProperty,
                                     null, sectionFooter, null);
@@ -1018,7 +1016,7 @@ namespace CombineWordDocuments4dots
 
                                         sectionFooter = section.GetType().InvokeMember("Footers",
                                         BindingFlags.InvokeMethod | BindingFlags.GetProperty,
-                                        null, section, new object[] { 1 });
+                                        null, section, new object[] { footerIndex });
                                         footerRange = sectionFooter.GetType().InvokeMember("Range",
                                         BindingFlags.InvokeMethod | BindingFlags.GetProperty,
                                         null, sectionFooter, null);
