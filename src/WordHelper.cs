@@ -57,8 +57,7 @@ namespace CombineWordDocuments4dots
 
             //Start Word and create a new document, add all the parts
             MemoryImprovements.StartWord();
-            Type wordType = MemoryImprovements.oWord.GetType();
-            object oDocs = wordType.InvokeMember("Documents",
+            object oDocs = MemoryImprovements.oWord.GetType().InvokeMember("Documents",
             BindingFlags.GetProperty | BindingFlags.InvokeMethod, null, MemoryImprovements.oWord, null);
             object oDoc = oDocs.GetType().InvokeMember("Add",
             BindingFlags.InvokeMethod | BindingFlags.GetProperty,
